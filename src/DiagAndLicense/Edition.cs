@@ -1,0 +1,13 @@
+namespace DiagAndLicense
+{
+    /// <summary>
+    /// Unknown comes first, so default and uninitialized Edition values are Unknown.
+    /// </summary>
+    public enum Edition
+    {
+        Unknown,
+        Free,
+        Standard,
+        Developer
+    }
+}
