@@ -87,10 +87,10 @@ namespace DiagAndLicense
 				report.AppendLine(global::App.Security.Program.Support.UTILSBINDING);
 				report.AppendLine();
 				report.AppendLine(StringTable.GetString97());
-				report.AppendLine(StringTable.GetString98() + global::App.Security.Program.Support.JALRIRIA_HOME);
-				report.AppendLine(StringTable.GetString99() + global::App.Security.Program.Support.JALRIRIA_FORMULAS);
-				report.AppendLine(StringTable.GetString100() + global::App.Security.Program.Support.JALRIRIA_REFERENCE);
-				report.AppendLine(StringTable.GetString101() + global::App.Security.Program.Support.JALRIRIA_SHARED);
+				report.AppendLine(StringTable.GetString98() + global::App.Security.Program.Support.DOTNETFORAB_HOME);
+				report.AppendLine(StringTable.GetString99() + global::App.Security.Program.Support.DOTNETFORAB_FORMULAS);
+				report.AppendLine(StringTable.GetString100() + global::App.Security.Program.Support.DOTNETFORAB_REFERENCE);
+				report.AppendLine(StringTable.GetString101() + global::App.Security.Program.Support.DOTNETFORAB_SHARED);
 				report.AppendLine();
 
 				if (string.IsNullOrEmpty(global::App.Security.Program.Support.ENHFINGERPRINT)) {

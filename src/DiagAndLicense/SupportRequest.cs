@@ -99,10 +99,10 @@ namespace DiagAndLicense
 	
 		#region Variables
 		StringCollection foundIssues = new StringCollection();
-		const string PlugInHostFileName = "AmiBroker.PlugInHost.dll";
-		const string UtilsFileName = "AmiBroker.Utils.dll";
-		const string DotNetHostFileNamex86 = "DotNetHost.dll";
-		const string DotNetHostFileNamex64 = "DotNetHostx64.dll";
+		internal const string PlugInHostFileName = "AmiBroker.PlugInHost.dll";
+		internal const string UtilsFileName = "AmiBroker.Utils.dll";
+		internal const string DotNetHostFileNamex86 = "DotNetHost.dll";
+		internal const string DotNetHostFileNamex64 = "DotNetHostx64.dll";
 		const string AmiBrokerFileName = "Broker.exe";
 		const string rsaPublicKey = "<RSAKeyValue><Modulus>sV+sHWQ3f8QUfIhn+gf4LWpKXCKRCD/uCmyZFFa43LEJ3+bm3BFi20dY+fkTSKtKrKlX7MbNySkvF6YXIACxRkjwZuZVi8ghKf33po9EsmbLU0zd1eYyPCMSkXkv6wmpdeDfLsn5UJ6kQfCMw9Ua7sGTLlcl4a9exZGolG0dTcwE25b9/Ebttd5lKr/88CoWO5rCMu/vvMbZFuSQCz9sYbP6xpoWZIfHZgrIJr27AbsfaAAy2McRa0zD3WLOB/Nb2VW+hiHqCh0w8owgqX88c8Gw/DMUtJVqTp6st8u44xzJOzD7qWYL7exIfnkItavN8linFbwbUrTg6RLtPIcK1Q==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 		const string EnvVarX86Home = "DotNetForAB_Home";
@@ -364,7 +364,7 @@ namespace DiagAndLicense
 			#region Check .NET Runtime settings
 			try
 			{
-				this.RUNTIMEVERSION = PluginCommands.GetPlugInHostFrameworkSetting(); 
+				this.RUNTIMEVERSION = PluginCommands.GetConfigValue(); 
 			}
 			catch 
 			{
@@ -373,7 +373,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				this.PLHBINDING = PluginCommands.GetPlugInHostBindingSettings();
+				this.PLHBINDING = PluginCommands.GetServerValue();
 			}
 			catch
 			{
@@ -382,7 +382,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				this.UTILSBINDING = PluginCommands.GetUtilsBindingSettings();
+				this.UTILSBINDING = PluginCommands.GetUserValue();
 			}
 			catch
 			{
@@ -532,7 +532,7 @@ namespace DiagAndLicense
 				this.HWCHLOG = string.Empty;
 
 				// Call internal function which also exports the log
-				if (LicenseRegistry.HardwareCheckFailed(tempLogFile) == 1)
+				if (LicenseRegistry.WriteHardwareChangeLog(tempLogFile) == 1)
 				{
 					this.HWCHLOG = Convert.ToBase64String(File.ReadAllBytes(tempLogFile));
 				}
@@ -752,7 +752,7 @@ namespace DiagAndLicense
 		private string GetUserString(int userString)
 		{
 			StringBuilder value = new StringBuilder(500);
-			LicenseRegistry.GetVar(userString, value, value.MaxCapacity);
+			LicenseRegistry.GetUserString(userString, value, value.MaxCapacity);
 
 			return value.ToString();
 		}

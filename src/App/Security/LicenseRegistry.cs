@@ -93,6 +93,14 @@ namespace App.Security {
         internal static extern int RawFingerprintInfo(int ConnectionNum);
 
         /// <summary>
+        /// Items of the raw hardware fingerprint, in the library's order.
+        /// </summary>
+        internal enum HardwareKey { CPU, BIOSs, NAME, DOSs, GEO, SMART, MAC, MEM, RND }
+
+        [DllImport("DotNetHost.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl, EntryPoint = "RawFingerprintInfo")]
+        internal static extern int GetHardwareInformation(HardwareKey item);
+
+        /// <summary>
         /// Same buffer rule as GetVar: the size argument must not exceed the result builder's
         /// capacity.
         /// </summary>
