@@ -26,6 +26,40 @@ namespace DiagAndLicense.Tests
 		}
 
 		[Fact]
+		public void ReportListsTheRuntimesThatTheRegistryHoldsAndChecksTheConfiguredOne()
+		{
+			string root = Installation.Create();
+			Installation.WriteConfig(root, "v4.0");
+			string ndp = Path.Combine(root, "registry", "LocalMachine", "software", "microsoft", "net framework setup", "ndp");
+			RegistryKey(Path.Combine(ndp, "v3.5"), "<value name=\"Version\" type=\"string\">3.5</value><value name=\"Install\" type=\"int\">1</value><value name=\"SP\" type=\"int\">1</value>");
+			RegistryKey(Path.Combine(ndp, "v4", "client"), "<value name=\"Install\" type=\"int\">1</value><value name=\"Version\" type=\"string\">4.8</value>");
+			RegistryKey(Path.Combine(ndp, "v4.0", "full"), "<value name=\"Install\" type=\"int\">0</value>");
+			RegistryKey(Path.Combine(ndp, "cdf"), "<value name=\"Install\" type=\"int\">1</value>");
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
+			try
+			{
+				Installation.Run(root, "_170_");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
+			}
+
+			XmlDocument report = Installation.Report(root, "_171_.xml");
+			foreach (string runtime in new[] { "v3.5 SP1; ", "v4 client (4.8); ", "v4.0; " })
+				Assert.Contains(runtime, Installation.Field(report, "NETFX"));
+			Assert.DoesNotContain("cdf", Installation.Field(report, "NETFX"));
+			Assert.DoesNotContain(".NET Framework versions", Installation.Field(report, "ISSUES"));
+			Assert.Contains("The configured .NET framework (v4.0) is not installed!", Installation.Field(report, "ISSUES"));
+		}
+
+		static void RegistryKey(string folder, string values)
+		{
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "values.xml"), "<values>" + values + "</values>");
+		}
+
+		[Fact]
 		public void MissingLicenceLibraryIsNamedWithItsFullPath()
 		{
 			string root = Installation.Create();

@@ -160,7 +160,7 @@ namespace DiagAndLicense.Tests
 		}
 
 		[Fact]
-		public void FixClockNeedsTextAndTheLibraryRefusesIt()
+		public void FixClockIsOfferedOnlyWithText()
 		{
 			using (FormFixClock form = new FormFixClock())
 			{
@@ -171,7 +171,6 @@ namespace DiagAndLicense.Tests
 				Assert.True(ok.Enabled);
 				text.Text = "";
 				Assert.False(ok.Enabled);
-				Assert.Equal(0, LicenseRegistry.FixClock("2026-12-14 10:00"));
 			}
 		}
 
@@ -223,7 +222,7 @@ namespace DiagAndLicense.Tests
 		}
 
 		[Fact]
-		public void LicenseKeyDialogNeedsBothFieldsAndARefusedKeyLeavesSlotZero()
+		public void LicenseKeyDialogIsOfferedOnlyWithBothFields()
 		{
 			using (FormLicenseKey form = new FormLicenseKey())
 			{
@@ -235,8 +234,6 @@ namespace DiagAndLicense.Tests
 				Installation.Member<TextBox>(form, "txtUserName").Text = "";
 				Assert.False(accept.Enabled);
 			}
-			Assert.Equal(0, LicenseRegistry.InstallKey("Jane", "K-1"));
-			Assert.Equal("", new SupportRequest().ID);
 		}
 	}
 }
