@@ -67,6 +67,12 @@ namespace DiagAndLicense.Tests
 			File.Delete(library);
 
 			Assert.StartsWith("_0_" + library + Environment.NewLine, Installation.Run(root, "_170_"));
+
+			// Without the data folder the request is still written, and it names the missing library.
+			string broken = Installation.Create();
+			Directory.Delete(Path.Combine(broken, StringTable.GetString162()), true);
+			Installation.Run(broken, "_170_");
+			Assert.Contains(Installation.Const("DotNetHostFileNamex86") + " file not found", Installation.Field(Installation.Report(broken, "_171_.xml"), "ISSUES"));
 		}
 
 		[Fact]

@@ -190,8 +190,8 @@ namespace DiagAndLicense
 			}
 		}
 		private void AmiDiagRequest(Object eventSender, System.EventArgs eventArgs) {
-			FormRequest f = new FormRequest();
-			f.ShowDialog();
+			using (FormRequest f = new FormRequest())
+				f.ShowDialog();
 		}
 
 		private void AmiDiagRefresh(Object eventSender, System.EventArgs eventArgs) {
@@ -202,14 +202,14 @@ namespace DiagAndLicense
 		}
 
 		private void AmiFixClock(Object eventSender, System.EventArgs eventArgs) {
-			FormFixClock f = new FormFixClock();
-			f.ShowDialog();
+			using (FormFixClock f = new FormFixClock())
+				f.ShowDialog();
 			Load();
 		}
 
 		private void AmiLicenseProblem(Object eventSender, System.EventArgs eventArgs) {
-			global::App.Security.FormDetails f = new global::App.Security.FormDetails();
-			f.ShowDialog();
+			using (global::App.Security.FormDetails f = new global::App.Security.FormDetails())
+				f.ShowDialog();
 			Load();
 		}
 

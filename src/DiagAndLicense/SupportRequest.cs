@@ -206,8 +206,10 @@ namespace DiagAndLicense
 										// appear more than once in NETFX.
 										outSequence.Append(versionKeyName + "; ");
 									}
+									subKey.Close();
 								}
 							}							
+							versionKey.Close();
 						}
 					}
 				}
@@ -454,8 +456,9 @@ namespace DiagAndLicense
 			}
 
 			// Every file in the data folder is opened as a PE image. Any managed assembly there is
-			// reported, and a file that cannot be read adds its exception text as an issue.
-			foreach (string filePath in System.IO.Directory.GetFiles(Program.DataDirectory))
+			// reported, and a file that cannot be read adds its exception text as an issue. A missing
+			// data folder has no files to scan; the host DLL check above reports it.
+			foreach (string filePath in System.IO.Directory.Exists(Program.DataDirectory) ? System.IO.Directory.GetFiles(Program.DataDirectory) : new string[0])
 			{
 				try 
 				{
@@ -524,7 +527,7 @@ namespace DiagAndLicense
 			
 			string tempLogFile = string.Empty;
 			// The temp file is created before the try block, so it exists even if the hardware
-			// check throws. In that case the delete is skipped.
+			// check throws. It is deleted in either case.
 			tempLogFile = System.IO.Path.GetTempFileName();
 
 			try
@@ -536,12 +539,14 @@ namespace DiagAndLicense
 				{
 					this.HWCHLOG = Convert.ToBase64String(File.ReadAllBytes(tempLogFile));
 				}
-
-				File.Delete(tempLogFile);
 			}
 			catch
 			{
 				// do nothing here
+			}
+			finally
+			{
+				File.Delete(tempLogFile);
 			}
 
 			#endregion
