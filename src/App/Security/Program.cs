@@ -21,7 +21,7 @@ namespace App.Security
 
 		internal static DiagAndLicense.SupportRequest Support;
 		[STAThread()]
-		internal static void Main(string[] cs)
+		internal static void Main(string[] args)
 		{
 			if (Debugger.IsAttached) {
 				// Under a debugger a fixed directory is used, chosen by process bitness. A pointer
@@ -44,27 +44,27 @@ namespace App.Security
 	        DllFileName=(IntPtr.Size == 4) ? StringTable.GetString169() : StringTable.GetString168();
 	        DllPath=Path.Combine(DataDirectory, DllFileName);
 			// Every mode takes exactly one argument, matched after ToLower.
-			if (cs.GetLength(0) == 1 && cs[0].ToLower() == StringTable.GetString170()) {
-				// cs.Length == 0 is always false inside these one-argument branches, and only the
+			if (args.GetLength(0) == 1 && args[0].ToLower() == StringTable.GetString170()) {
+				// args.Length == 0 is always false inside these one-argument branches, and only the
 				// no-argument branch passes true.
-				LicenseRegistry.ExitWithMessage(DllPath, cs.Length == 0);
+				LicenseRegistry.ExitWithMessage(DllPath, args.Length == 0);
 				Support = new DiagAndLicense.SupportRequest();
 				LicenseFile.SaveXmlTo(LicenseFile.BuildFileName(StringTable.GetString171()));
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower() == StringTable.GetString172()) {
-				LicenseRegistry.ExitWithMessage(DllPath, cs.Length == 0);
+			} else if (args.GetLength(0) == 1 && args[0].ToLower() == StringTable.GetString172()) {
+				LicenseRegistry.ExitWithMessage(DllPath, args.Length == 0);
 				Support = new DiagAndLicense.SupportRequest();
 				LicenseFile.SaveXmlTo(LicenseFile.BuildFileName(StringTable.GetString152()));
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower().StartsWith(StringTable.GetString173())) {
-				LicenseRegistry.ExitWithMessage(DllPath, cs.Length == 0);
+			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString173())) {
+				LicenseRegistry.ExitWithMessage(DllPath, args.Length == 0);
 				try {
 					// If the separator is missing, IndexOf returns -1 and +1 gives 0, so the whole
 					// argument is split. Exactly two ':' parts are required, so "a:b:c" is
 					// rejected with a message.
-					string[] parts = cs[0].Substring(cs[0].IndexOf(StringTable.GetString174()) + 1).Split(':');
+					string[] parts = args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1).Split(':');
 					if (parts.GetLongLength(0) != 2) {
-						Console.WriteLine(StringTable.GetString175() + cs[0]);
+						Console.WriteLine(StringTable.GetString175() + args[0]);
 					} else {
 						int result = LicenseRegistry.InstallKey(parts[0], parts[1]);
                         
@@ -81,8 +81,8 @@ namespace App.Security
 				} catch {
 				}
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower() == StringTable.GetString179()) {
-				LicenseRegistry.ExitWithMessage(DllPath, cs.Length == 0);
+			} else if (args.GetLength(0) == 1 && args[0].ToLower() == StringTable.GetString179()) {
+				LicenseRegistry.ExitWithMessage(DllPath, args.Length == 0);
 				Support = new DiagAndLicense.SupportRequest();
 				string key;
 
@@ -90,24 +90,24 @@ namespace App.Security
 				 
 				Console.WriteLine(key);
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower().StartsWith(StringTable.GetString180())) {
+			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString180())) {
 				// Unlike the modes above, the value modes neither call ExitWithMessage nor create
 				// Support.
-				PluginCommands.SetConfigValue(cs[0].Substring(cs[0].IndexOf(StringTable.GetString174()) + 1));
+				PluginCommands.SetConfigValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower().StartsWith(StringTable.GetString181())) {
-				PluginCommands.SetServerValue(cs[0].Substring(cs[0].IndexOf(StringTable.GetString174()) + 1));
+			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString181())) {
+				PluginCommands.SetServerValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 1 && cs[0].ToLower().StartsWith(StringTable.GetString182())) {
-				PluginCommands.SetUserValue(cs[0].Substring(cs[0].IndexOf(StringTable.GetString174()) + 1));
+			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString182())) {
+				PluginCommands.SetUserValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
-			} else if (cs.GetLength(0) == 0) {
+			} else if (args.GetLength(0) == 0) {
 				//Main normal case.
 				System.Windows.Forms.Application.EnableVisualStyles();
 				// Both calls must come before any window is created, so they stay ahead of
 				// building FormMain.
 				System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-				LicenseRegistry.ExitWithMessage(DllPath, cs.Length == 0);
+				LicenseRegistry.ExitWithMessage(DllPath, args.Length == 0);
 				System.Windows.Forms.Application.Run(new DiagAndLicense.FormMain());
 			} else {
 				//Main something unknown
