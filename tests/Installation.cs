@@ -42,8 +42,8 @@ namespace DiagAndLicense.Tests
 			Program.BaseDirectory = root;
 			Program.DataDirectory = Path.Combine(root, StringTable.GetString162());
 			Program.ReportDirectory = Path.Combine(root, StringTable.GetString163());
-			Program.LogDirectory = Path.Combine(Program.ReportDirectory, StringTable.GetString164());
-			Program.LogFilePath = Program.LogDirectory + StringTable.GetString165();
+			Program.PlugInHostDirectory = Path.Combine(Program.ReportDirectory, StringTable.GetString164());
+			Program.ConfigFilePath = Program.PlugInHostDirectory + StringTable.GetString165();
 			Program.DllPath = Path.Combine(Program.DataDirectory, StringTable.GetString168());
 			return root;
 		}

@@ -306,7 +306,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				fileName = System.IO.Path.Combine(Program.LogDirectory, PlugInHostFileName);
+				fileName = System.IO.Path.Combine(Program.PlugInHostDirectory, PlugInHostFileName);
 				myFileVersionInfo = FileVersionInfo.GetVersionInfo(fileName);
 				
 				PLHVER = myFileVersionInfo.ProductVersion;
@@ -346,7 +346,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				fileName = System.IO.Path.Combine(Program.LogDirectory, UtilsFileName);
+				fileName = System.IO.Path.Combine(Program.PlugInHostDirectory, UtilsFileName);
 				myFileVersionInfo = FileVersionInfo.GetVersionInfo(fileName);
 
 				UTILVER = myFileVersionInfo.ProductVersion;

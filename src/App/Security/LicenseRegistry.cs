@@ -163,12 +163,12 @@ namespace App.Security {
         /// </summary>
         internal static void SetConfigValue(string valueToAssign)
         {
-            if (!File.Exists(Program.LogFilePath)) return;
+            if (!File.Exists(Program.ConfigFilePath)) return;
 
             XmlDocument XMLDoc = new XmlDocument();
             // With no resolver, Load does not fetch external DTDs or entities.
             XMLDoc.XmlResolver = null;
-            XMLDoc.Load(Program.LogFilePath);
+            XMLDoc.Load(Program.ConfigFilePath);
             XmlNode root = XMLDoc.SelectSingleNode(StringTable.GetString2());
             XmlNode xn = root.SelectSingleNode(StringTable.GetString3());
             XmlNode CustomerInfo = XMLDoc.SelectSingleNode(StringTable.GetString4());
@@ -187,7 +187,7 @@ namespace App.Security {
                 CustomerInfo.Attributes.Append(attr);
             }
 
-            XMLDoc.Save(Program.LogFilePath);
+            XMLDoc.Save(Program.ConfigFilePath);
         }
 
         /// <summary>
@@ -196,13 +196,13 @@ namespace App.Security {
         /// </summary>
         internal static string GetConfigValue()
         {
-            if (!File.Exists(Program.LogFilePath)) return StringTable.GetString8();
+            if (!File.Exists(Program.ConfigFilePath)) return StringTable.GetString8();
 
             try
             {
                 XmlDocument XMLDoc = new XmlDocument();
                 XMLDoc.XmlResolver = null;
-                XMLDoc.Load(Program.LogFilePath);
+                XMLDoc.Load(Program.ConfigFilePath);
 
                 string recordValue = XMLDoc.SelectSingleNode(StringTable.GetString2())
                                             .SelectSingleNode(StringTable.GetString3()).Value;
@@ -246,13 +246,13 @@ namespace App.Security {
         /// </summary>
         private static string ReadUserNameOrCustomerName(string RecordWanted)
         {
-            if (!File.Exists(Program.LogFilePath)) return StringTable.GetString8();
+            if (!File.Exists(Program.ConfigFilePath)) return StringTable.GetString8();
 
             try
             {
                 XmlDocument XMLDoc = new XmlDocument();
                 XMLDoc.XmlResolver = null;
-                XMLDoc.Load(Program.LogFilePath);
+                XMLDoc.Load(Program.ConfigFilePath);
 
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(XMLDoc.NameTable);
 
@@ -291,7 +291,7 @@ namespace App.Security {
         {
             XmlDocument XMLDoc = new XmlDocument();
             XMLDoc.XmlResolver = null;
-            XMLDoc.Load(Program.LogFilePath);
+            XMLDoc.Load(Program.ConfigFilePath);
 
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(XMLDoc.NameTable);
             nsmgr.AddNamespace(StringTable.GetString12(), StringTable.GetString13());
@@ -366,7 +366,7 @@ namespace App.Security {
 
             // Save runs only after both copies are set, so the file never holds one without the
             // other.
-            XMLDoc.Save(Program.LogFilePath);
+            XMLDoc.Save(Program.ConfigFilePath);
         }
 
     } /* class */

@@ -13,8 +13,8 @@ namespace App.Security
 		internal static string BaseDirectory;
 		internal static string DataDirectory;
 		internal static string ReportDirectory;
-		internal static string LogDirectory;
-		internal static string LogFilePath;
+		internal static string PlugInHostDirectory;
+		internal static string ConfigFilePath;
 		internal static string DllFileName;
 		internal static string DllPath;
 		internal static string PlatformSuffix;
@@ -37,8 +37,8 @@ namespace App.Security
             DataDirectory = Path.Combine(BaseDirectory, StringTable.GetString162());
 
 			ReportDirectory = Path.Combine(BaseDirectory, StringTable.GetString163());
-			LogDirectory = Path.Combine(ReportDirectory, StringTable.GetString164());
-			LogFilePath = LogDirectory + StringTable.GetString165();
+			PlugInHostDirectory = Path.Combine(ReportDirectory, StringTable.GetString164());
+			ConfigFilePath = PlugInHostDirectory + StringTable.GetString165();
 			
 	        PlatformSuffix=(IntPtr.Size == 4) ? StringTable.GetString167() : StringTable.GetString166();
 	        DllFileName=(IntPtr.Size == 4) ? StringTable.GetString169() : StringTable.GetString168();
