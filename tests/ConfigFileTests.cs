@@ -15,13 +15,13 @@ namespace DiagAndLicense.Tests
 		{
 			Installation.WriteConfig(Installation.UseInProcess(), "v4.0");
 
-			PluginCommands.SetServerValue("1.0.0.0");
-			PluginCommands.SetUserValue("3.0.0.0");
-			PluginCommands.SetServerValue("2.0.0.0");
+			PluginCommands.SetPlugInHostBindingSettings("1.0.0.0");
+			PluginCommands.SetUtilsBindingSettings("3.0.0.0");
+			PluginCommands.SetPlugInHostBindingSettings("2.0.0.0");
 
-			Assert.Equal("2.0.0.0", PluginCommands.GetServerValue());
-			Assert.Equal("3.0.0.0", PluginCommands.GetUserValue());
-			Assert.Equal("v4.0", PluginCommands.GetConfigValue());
+			Assert.Equal("2.0.0.0", PluginCommands.GetPlugInHostBindingSettings());
+			Assert.Equal("3.0.0.0", PluginCommands.GetUtilsBindingSettings());
+			Assert.Equal("v4.0", PluginCommands.GetPlugInHostFrameworkSetting());
 			Assert.Equal(2, Installation.Count(Program.ConfigFilePath, "dependentAssembly"));
 		}
 
@@ -32,11 +32,11 @@ namespace DiagAndLicense.Tests
 			File.WriteAllText(Program.ConfigFilePath, "<configuration><runtime><assemblyBinding xmlns=\"urn:schemas-microsoft-com:asm.v1\"><dependentAssembly>" +
 				"<assemblyIdentity name=\"" + StringTable.GetString10() + "\" /><bindingRedirect oldVersion=\"0.0.0.0-1.0.0.0\" newVersion=\"1.0.0.0\" />" +
 				"</dependentAssembly></assemblyBinding></runtime></configuration>");
-			Assert.Equal("1.0.0.0", PluginCommands.GetServerValue());
+			Assert.Equal("1.0.0.0", PluginCommands.GetPlugInHostBindingSettings());
 
-			PluginCommands.SetServerValue("4.0.0.0");
+			PluginCommands.SetPlugInHostBindingSettings("4.0.0.0");
 
-			Assert.Equal("4.0.0.0", PluginCommands.GetServerValue());
+			Assert.Equal("4.0.0.0", PluginCommands.GetPlugInHostBindingSettings());
 			Assert.Equal(1, Installation.Count(Program.ConfigFilePath, "dependentAssembly"));
 		}
 
@@ -44,11 +44,11 @@ namespace DiagAndLicense.Tests
 		public void RecordWhoseRangeDoesNotEndInItsVersionIsAMismatch()
 		{
 			Installation.WriteConfig(Installation.UseInProcess(), "v4.0");
-			PluginCommands.SetServerValue("1.0.0.0");
+			PluginCommands.SetPlugInHostBindingSettings("1.0.0.0");
 			File.WriteAllText(Program.ConfigFilePath, File.ReadAllText(Program.ConfigFilePath).Replace("0.0.0.0-1.0.0.0", "0.0.0.0-9.0.0.0"));
 
-			Assert.Equal("_19_", PluginCommands.GetServerValue());
-			Assert.StartsWith("_9_", PluginCommands.GetUserValue());
+			Assert.Equal("_19_", PluginCommands.GetPlugInHostBindingSettings());
+			Assert.StartsWith("_9_", PluginCommands.GetUtilsBindingSettings());
 		}
 
 		[Fact]
@@ -56,11 +56,11 @@ namespace DiagAndLicense.Tests
 		{
 			Installation.UseInProcess();
 
-			Assert.Equal("_8_", PluginCommands.GetConfigValue());
-			Assert.Equal("_8_", PluginCommands.GetServerValue());
-			PluginCommands.SetConfigValue("v4.0");
+			Assert.Equal("_8_", PluginCommands.GetPlugInHostFrameworkSetting());
+			Assert.Equal("_8_", PluginCommands.GetPlugInHostBindingSettings());
+			PluginCommands.SetPlugInHostFrameworkSetting("v4.0");
 			Assert.False(File.Exists(Program.ConfigFilePath));
-			Assert.Throws<FileNotFoundException>(() => PluginCommands.SetUserValue("1.0.0.0"));
+			Assert.Throws<FileNotFoundException>(() => PluginCommands.SetUtilsBindingSettings("1.0.0.0"));
 		}
 	}
 }

@@ -366,7 +366,7 @@ namespace DiagAndLicense
 			#region Check .NET Runtime settings
 			try
 			{
-				this.RUNTIMEVERSION = PluginCommands.GetConfigValue(); 
+				this.RUNTIMEVERSION = PluginCommands.GetPlugInHostFrameworkSetting(); 
 			}
 			catch 
 			{
@@ -375,7 +375,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				this.PLHBINDING = PluginCommands.GetServerValue();
+				this.PLHBINDING = PluginCommands.GetPlugInHostBindingSettings();
 			}
 			catch
 			{
@@ -384,7 +384,7 @@ namespace DiagAndLicense
 
 			try
 			{
-				this.UTILSBINDING = PluginCommands.GetUserValue();
+				this.UTILSBINDING = PluginCommands.GetUtilsBindingSettings();
 			}
 			catch
 			{

@@ -161,7 +161,7 @@ namespace App.Security {
         /// A missing settings file is skipped silently. If either node lookup finds nothing, a
         /// NullReferenceException is thrown and the file is not saved.
         /// </summary>
-        internal static void SetConfigValue(string valueToAssign)
+        internal static void SetPlugInHostFrameworkSetting(string valueToAssign)
         {
             if (!File.Exists(Program.ConfigFilePath)) return;
 
@@ -170,12 +170,12 @@ namespace App.Security {
             XMLDoc.XmlResolver = null;
             XMLDoc.Load(Program.ConfigFilePath);
             XmlNode root = XMLDoc.SelectSingleNode(StringTable.GetString2());
-            XmlNode xn = root.SelectSingleNode(StringTable.GetString3());
-            XmlNode CustomerInfo = XMLDoc.SelectSingleNode(StringTable.GetString4());
+            XmlNode versionNode = root.SelectSingleNode(StringTable.GetString3());
+            XmlNode startupNode = XMLDoc.SelectSingleNode(StringTable.GetString4());
 
             // Assigning Value works only on attribute or text nodes, and throws
             // InvalidOperationException on an element. The path must select one of those.
-            xn.Value = valueToAssign;
+            versionNode.Value = valueToAssign;
 
             // The cast requires the path to select an attribute. Any other node type throws
             // InvalidCastException.
@@ -184,7 +184,7 @@ namespace App.Security {
             {
                 attr = XMLDoc.CreateAttribute(StringTable.GetString6());
                 attr.Value = StringTable.GetString7();
-                CustomerInfo.Attributes.Append(attr);
+                startupNode.Attributes.Append(attr);
             }
 
             XMLDoc.Save(Program.ConfigFilePath);
@@ -194,7 +194,7 @@ namespace App.Security {
         /// This always returns a string. A missing file or any failure comes back as text in place
         /// of the value, so callers cannot tell error text apart from a value by type.
         /// </summary>
-        internal static string GetConfigValue()
+        internal static string GetPlugInHostFrameworkSetting()
         {
             if (!File.Exists(Program.ConfigFilePath)) return StringTable.GetString8();
 
@@ -217,26 +217,26 @@ namespace App.Security {
         }
 
         /// <summary>
-        /// Server and user values share one routine and differ only in the record name passed.
+        /// Both assemblies' bindings share one routine and differ only in the assembly name passed.
         /// </summary>
-        internal static void SetServerValue(string valueToAssign)
+        internal static void SetPlugInHostBindingSettings(string valueToAssign)
         {
-            WriteUserNameOrCustomerName(StringTable.GetString10(), valueToAssign);
+            WriteBindingSettings(StringTable.GetString10(), valueToAssign);
         }
 
-        internal static string GetServerValue()
+        internal static string GetPlugInHostBindingSettings()
         {
-            return ReadUserNameOrCustomerName(StringTable.GetString10());
+            return ReadBindingSettings(StringTable.GetString10());
         }
 
-        internal static void SetUserValue(string valueToAssign)
+        internal static void SetUtilsBindingSettings(string valueToAssign)
         {
-            WriteUserNameOrCustomerName(StringTable.GetString11(), valueToAssign);
+            WriteBindingSettings(StringTable.GetString11(), valueToAssign);
         }
 
-        internal static string GetUserValue()
+        internal static string GetUtilsBindingSettings()
         {
-            return ReadUserNameOrCustomerName(StringTable.GetString11());
+            return ReadBindingSettings(StringTable.GetString11());
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace App.Security {
         /// immediately followed by that value. On a mismatch, GetString19 is returned instead.
         /// Missing nodes throw inside the try and come back as error text.
         /// </summary>
-        private static string ReadUserNameOrCustomerName(string RecordWanted)
+        private static string ReadBindingSettings(string assemblyName)
         {
             if (!File.Exists(Program.ConfigFilePath)) return StringTable.GetString8();
 
@@ -257,24 +257,24 @@ namespace App.Security {
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(XMLDoc.NameTable);
 
                 nsmgr.AddNamespace(StringTable.GetString12(), StringTable.GetString13());
-                string UserNameValue;
+                string newVersion;
 
-                XmlNode productProgram = XMLDoc.SelectSingleNode(StringTable.GetString14() +
-                                                        RecordWanted + StringTable.GetString15(),
+                XmlNode assemblyIdentityNode = XMLDoc.SelectSingleNode(StringTable.GetString14() +
+                                                        assemblyName + StringTable.GetString15(),
                                                         nsmgr);
                 // The value record is taken to be the node directly after the matched one. The
                 // writer lays them out that way, so inserting any node between them breaks both
                 // read and write.
-                XmlNode UserNameNode = productProgram.NextSibling;
+                XmlNode bindingRedirectNode = assemblyIdentityNode.NextSibling;
 
-                UserNameValue = UserNameNode.SelectSingleNode(StringTable.GetString16()).Value;
-                if (!UserNameNode.SelectSingleNode(StringTable.GetString17()).Value.Contains(
-                    StringTable.GetString18() + UserNameValue))
+                newVersion = bindingRedirectNode.SelectSingleNode(StringTable.GetString16()).Value;
+                if (!bindingRedirectNode.SelectSingleNode(StringTable.GetString17()).Value.Contains(
+                    StringTable.GetString18() + newVersion))
                 {
                     return StringTable.GetString19();
                 }
 
-                return UserNameValue;
+                return newVersion;
 
             }
             catch (Exception ex)
@@ -285,9 +285,9 @@ namespace App.Security {
 
         /// <summary>
         /// Unlike the readers, this does not check for the file, so a missing file throws from
-        /// Load. Missing parent elements are created on demand, except product info, which throws.
+        /// Load. Missing parent elements are created on demand, except the root, which throws.
         /// </summary>
-        private static void WriteUserNameOrCustomerName(string RecordWanted, string valueToAssign)
+        private static void WriteBindingSettings(string assemblyName, string valueToAssign)
         {
             XmlDocument XMLDoc = new XmlDocument();
             XMLDoc.XmlResolver = null;
@@ -296,73 +296,73 @@ namespace App.Security {
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(XMLDoc.NameTable);
             nsmgr.AddNamespace(StringTable.GetString12(), StringTable.GetString13());
 
-            XmlNode productInfo = XMLDoc.SelectSingleNode(StringTable.GetString20());
-            if (productInfo == null)
+            XmlNode configurationNode = XMLDoc.SelectSingleNode(StringTable.GetString20());
+            if (configurationNode == null)
                 throw new ApplicationException(StringTable.GetString21());
 
-            XmlNode productProgram = XMLDoc.SelectSingleNode(StringTable.GetString22());
-            if (productProgram == null)
+            XmlNode runtimeNode = XMLDoc.SelectSingleNode(StringTable.GetString22());
+            if (runtimeNode == null)
             {
-                productProgram = XMLDoc.CreateElement(StringTable.GetString23());
-                productInfo.AppendChild(productProgram);
+                runtimeNode = XMLDoc.CreateElement(StringTable.GetString23());
+                configurationNode.AppendChild(runtimeNode);
             }
 
-            XmlNode customerNode = XMLDoc.SelectSingleNode(StringTable.GetString24(), nsmgr);
-            if (customerNode == null)
+            XmlNode assemblyBindingNode = XMLDoc.SelectSingleNode(StringTable.GetString24(), nsmgr);
+            if (assemblyBindingNode == null)
             {
-                customerNode = XMLDoc.CreateElement(StringTable.GetString25());
-                productProgram.AppendChild(customerNode);
+                assemblyBindingNode = XMLDoc.CreateElement(StringTable.GetString25());
+                runtimeNode.AppendChild(assemblyBindingNode);
             }
 
-            XmlNode userNode;
-            XmlNode UserNameNode = XMLDoc.SelectSingleNode(StringTable.GetString14() + RecordWanted +
+            XmlNode bindingRedirectNode;
+            XmlNode assemblyIdentityNode = XMLDoc.SelectSingleNode(StringTable.GetString14() + assemblyName +
                                     StringTable.GetString15(), nsmgr);
 
             // A new record holds the name node followed by the value node. The append order below
             // fixes that sibling order.
-            if (UserNameNode == null)
+            if (assemblyIdentityNode == null)
             {
 
-                XmlNode UserNameRecord = XMLDoc.CreateElement(StringTable.GetString26());
-                UserNameNode = XMLDoc.CreateElement(StringTable.GetString27());
+                XmlNode dependentAssemblyNode = XMLDoc.CreateElement(StringTable.GetString26());
+                assemblyIdentityNode = XMLDoc.CreateElement(StringTable.GetString27());
 
-                userNode = XMLDoc.CreateElement(StringTable.GetString28());
-                customerNode.AppendChild(UserNameRecord);
-                UserNameRecord.AppendChild(UserNameNode);
-                UserNameRecord.AppendChild(userNode);
+                bindingRedirectNode = XMLDoc.CreateElement(StringTable.GetString28());
+                assemblyBindingNode.AppendChild(dependentAssemblyNode);
+                dependentAssemblyNode.AppendChild(assemblyIdentityNode);
+                dependentAssemblyNode.AppendChild(bindingRedirectNode);
 
                 XmlAttribute Attribute = XMLDoc.CreateAttribute(StringTable.GetString29());
-                Attribute.Value = RecordWanted;
-                UserNameNode.Attributes.Append(Attribute);
+                Attribute.Value = assemblyName;
+                assemblyIdentityNode.Attributes.Append(Attribute);
 
                 Attribute = XMLDoc.CreateAttribute(StringTable.GetString30());
                 Attribute.Value = StringTable.GetString31();
-                UserNameNode.Attributes.Append(Attribute);
+                assemblyIdentityNode.Attributes.Append(Attribute);
 
                 Attribute = XMLDoc.CreateAttribute(StringTable.GetString32());
                 Attribute.Value = StringTable.GetString33();
-                UserNameNode.Attributes.Append(Attribute);
+                assemblyIdentityNode.Attributes.Append(Attribute);
 
                 Attribute = XMLDoc.CreateAttribute(StringTable.GetString34());
                 Attribute.Value = StringTable.GetString35();
-                userNode.Attributes.Append(Attribute);
+                bindingRedirectNode.Attributes.Append(Attribute);
 
                 Attribute = XMLDoc.CreateAttribute(StringTable.GetString36());
                 Attribute.Value = StringTable.GetString37();
-                userNode.Attributes.Append(Attribute);
+                bindingRedirectNode.Attributes.Append(Attribute);
 
             }
 
             // Whether the record is new or existing, the value node is reached through the same
             // NextSibling step the reader uses.
-            userNode = UserNameNode.NextSibling;
+            bindingRedirectNode = assemblyIdentityNode.NextSibling;
 
             // If either lookup finds nothing, a NullReferenceException is thrown before Save, so
             // the file is left unchanged.
-            userNode.SelectSingleNode(StringTable.GetString17()).Value =
+            bindingRedirectNode.SelectSingleNode(StringTable.GetString17()).Value =
                                     StringTable.GetString38() + valueToAssign;
 
-            userNode.SelectSingleNode(StringTable.GetString16()).Value = valueToAssign;
+            bindingRedirectNode.SelectSingleNode(StringTable.GetString16()).Value = valueToAssign;
 
             // Save runs only after both copies are set, so the file never holds one without the
             // other.

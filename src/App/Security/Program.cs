@@ -93,13 +93,13 @@ namespace App.Security
 			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString180())) {
 				// Unlike the modes above, the value modes neither call ExitWithMessage nor create
 				// Support.
-				PluginCommands.SetConfigValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
+				PluginCommands.SetPlugInHostFrameworkSetting(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
 			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString181())) {
-				PluginCommands.SetServerValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
+				PluginCommands.SetPlugInHostBindingSettings(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
 			} else if (args.GetLength(0) == 1 && args[0].ToLower().StartsWith(StringTable.GetString182())) {
-				PluginCommands.SetUserValue(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
+				PluginCommands.SetUtilsBindingSettings(args[0].Substring(args[0].IndexOf(StringTable.GetString174()) + 1));
 				System.Windows.Forms.Application.Exit();
 			} else if (args.GetLength(0) == 0) {
 				//Main normal case.
