@@ -48,7 +48,7 @@ namespace DiagAndLicense.Tests
 					Assert.Contains("_100_" + root, report);
 					Assert.Contains("_105_" + Program.Support.ENHFINGERPRINT, report);
 					Assert.Contains("_106_" + Program.Support.FINGERPRINT, report);
-					Assert.True(Enabled(form, "menuRequest") && Enabled(form, "menuFix") && Enabled(form, "Refresh"));
+					Assert.True(Enabled(form, "menuRequest") && Enabled(form, "menuFix") && Enabled(form, "menuRefresh"));
 					Assert.False(Enabled(form, "menuLic"));
 				}
 			}
@@ -112,7 +112,7 @@ namespace DiagAndLicense.Tests
 					Assert.DoesNotContain("_104_", Report(form));
 					Assert.False(Enabled(form, "menuRequest") || Enabled(form, "menuLic"));
 					// The constructor enables these two again for every edition but Free.
-					Assert.True(Enabled(form, "menuFix") && Enabled(form, "Refresh"));
+					Assert.True(Enabled(form, "menuFix") && Enabled(form, "menuRefresh"));
 				}
 			}
 			finally

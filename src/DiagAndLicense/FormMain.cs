@@ -17,26 +17,26 @@ namespace DiagAndLicense
 
 
 			//Add any initialization after the InitializeComponent() call
-			Load();
+			LoadReport();
 			this.Text = this.Text + StringTable.GetString83() + global::App.Security.Program.PlatformSuffix + StringTable.GetString75();
-			// These lines run after Load, so for the Free edition both items start disabled
-			// whatever Load chose. Later Load calls set them from the fingerprint alone.
-			Refresh.Enabled = global::App.Security.Program.Support.DnhEdition != Edition.Free;
+			// These lines run after LoadReport, so for the Free edition both items start disabled
+			// whatever LoadReport chose. Later calls set them from the fingerprint alone.
+			menuRefresh.Enabled = global::App.Security.Program.Support.DnhEdition != Edition.Free;
 			menuFix.Enabled = global::App.Security.Program.Support.DnhEdition != Edition.Free;
 		}
 
 		//Form overrides dispose to clean up the component list.
 		protected override void Dispose(bool disposing)
 		{
-			if ((disposing & model != null))
+			if ((disposing & components != null))
 			{
-				model.Dispose();
+				components.Dispose();
 			}
 			base.Dispose(disposing);
 		}
 
 		#endregion
-		private void Load() {
+		private void LoadReport() {
 			// Each call builds a new SupportRequest, so every reload re-reads state, and the
 			// dialogs opened from this form read this shared instance.
 			global::App.Security.Program.Support = new SupportRequest();
@@ -183,7 +183,7 @@ namespace DiagAndLicense
 				bool nonFreezeLicense = !String.IsNullOrEmpty(global::App.Security.Program.Support.COPIESALLOWED) && int.Parse(global::App.Security.Program.Support.COPIESALLOWED) > 0;
 				menuRequest.Enabled = hasFingerprint;
 				menuFix.Enabled = hasFingerprint;
-				Refresh.Enabled = hasFingerprint;
+				menuRefresh.Enabled = hasFingerprint;
 				// License details need a fingerprint, a user name and a key, and stay disabled
 				// while COPIESALLOWED holds a positive number.
 				menuLic.Enabled = hasFingerprint && hasUserkey && !nonFreezeLicense;
@@ -198,19 +198,19 @@ namespace DiagAndLicense
 			global::App.Security.LicenseRegistry.ShowEnterKeyDialog(this.Handle);
 			// The report is rebuilt after the key dialog closes, so a newly entered key shows at
 			// once.
-			Load();
+			LoadReport();
 		}
 
 		private void AmiFixClock(Object eventSender, System.EventArgs eventArgs) {
 			using (FormFixClock f = new FormFixClock())
 				f.ShowDialog();
-			Load();
+			LoadReport();
 		}
 
 		private void AmiLicenseProblem(Object eventSender, System.EventArgs eventArgs) {
 			using (global::App.Security.FormDetails f = new global::App.Security.FormDetails())
 				f.ShowDialog();
-			Load();
+			LoadReport();
 		}
 
 		private void AmiDiagExit(Object eventSender, System.EventArgs eventArgs) {
@@ -221,8 +221,7 @@ namespace DiagAndLicense
 			System.Text.StringBuilder s = new System.Text.StringBuilder(500);
 			global::App.Security.LicenseRegistry.GetVar(StringTable.GetString119(), s, s.MaxCapacity);
 			// The result is true when the stored value is shorter than 20 characters.
-			bool focus = s.Length < 20;
-			System.Windows.Forms.MessageBox.Show(StringTable.GetString120() + focus.ToString());
+			System.Windows.Forms.MessageBox.Show(StringTable.GetString120() + (s.Length < 20).ToString());
 		}
 
 		private void AmiLoadDnhFlow(Object eventSender, System.EventArgs eventArgs) {
@@ -267,7 +266,7 @@ namespace DiagAndLicense
 		}
 
 		//Required by the Windows Form Designer
-		private System.ComponentModel.IContainer model;
+		private System.ComponentModel.IContainer components;
 
 		//NOTE: The following procedure is required by the Windows Form Designer
 		//It can be modified using the Windows Form Designer.  
@@ -275,7 +274,7 @@ namespace DiagAndLicense
 		private System.Windows.Forms.MenuStrip MainMenu;
 		private System.Windows.Forms.ToolStripMenuItem menuFile;
 		private System.Windows.Forms.ToolStripMenuItem menuRequest;
-		private System.Windows.Forms.ToolStripMenuItem Refresh;
+		private System.Windows.Forms.ToolStripMenuItem menuRefresh;
 		private System.Windows.Forms.ToolStripMenuItem menuFix;
 		private System.Windows.Forms.ToolStripMenuItem menuLic;
 		private System.Windows.Forms.ToolStripMenuItem menuExit;
@@ -286,7 +285,7 @@ namespace DiagAndLicense
 			this.MainMenu = new System.Windows.Forms.MenuStrip();
 			this.menuFile = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuRequest = new System.Windows.Forms.ToolStripMenuItem();
-			this.Refresh = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuRefresh = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuFix = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuLic = new System.Windows.Forms.ToolStripMenuItem();
 			this.dnhFlow = new System.Windows.Forms.ToolStripMenuItem();
@@ -312,7 +311,7 @@ namespace DiagAndLicense
 			//
 			this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[]{
 				this.menuRequest,
-				this.Refresh,
+				this.menuRefresh,
 				this.menuFix,
 				this.menuLic,
 				this.dnhFlow,
@@ -329,12 +328,12 @@ namespace DiagAndLicense
 			this.menuRequest.Text = StringTable.GetString134();
 			this.menuRequest.Click += new System.EventHandler(this.AmiDiagRequest);
 			//
-			//Refresh
+			//menuRefresh
 			//
-			this.Refresh.Name = StringTable.GetString135();
-			this.Refresh.Size = new System.Drawing.Size(188, 22);
-			this.Refresh.Text = StringTable.GetString136();
-			this.Refresh.Click += new System.EventHandler(this.AmiDiagRefresh);
+			this.menuRefresh.Name = StringTable.GetString135();
+			this.menuRefresh.Size = new System.Drawing.Size(188, 22);
+			this.menuRefresh.Text = StringTable.GetString136();
+			this.menuRefresh.Click += new System.EventHandler(this.AmiDiagRefresh);
 			//
 			//menuFix
 			//

@@ -25,8 +25,8 @@ namespace DiagAndLicense
 		//Form overrides dispose to clean up the component list.
 		protected override void Dispose(bool disposing)
 		{
-			if ((disposing & model != null)) {
-				model.Dispose();
+			if ((disposing & components != null)) {
+				components.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -43,10 +43,9 @@ namespace DiagAndLicense
 			s.FileName = global::App.Security.LicenseFile.BuildFileName(StringTable.GetString152());
 			s.Filter = StringTable.GetString153();
 			s.Title = StringTable.GetString154();
-			bool focus = s.ShowDialog() == System.Windows.Forms.DialogResult.OK;
 			// The form closes only after a save succeeds. On failure the full exception is shown
 			// and the form stays open so the user can try again.
-			if (focus) {
+			if (s.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
 				try {
 					global::App.Security.LicenseFile.SaveXmlTo(s.FileName);
 					System.Windows.Forms.MessageBox.Show(StringTable.GetString155());
@@ -61,7 +60,7 @@ namespace DiagAndLicense
 			Close();
 		}
 	//Required by the Windows Form Designer
-		private System.ComponentModel.IContainer model;
+		private System.ComponentModel.IContainer components;
 
 	//NOTE: The following procedure is required by the Windows Form Designer
 	//It can be modified using the Windows Form Designer.	
