@@ -19,7 +19,7 @@ namespace DiagAndLicense
             InitializeComponent();
         }
 
-        private void btnAccept_Click(object sender, EventArgs e)
+        private void btnOK_Click(object sender, EventArgs e)
         {
             // The text is passed to the library unparsed, so checking the format is left to it. A
             // nonzero return counts as success.
@@ -32,7 +32,7 @@ namespace DiagAndLicense
             this.Close();
         }
 
-        private void txtUserName_TextChanged(object sender, EventArgs e)
+        private void txtString_TextChanged(object sender, EventArgs e)
         {
             // Any non-empty text enables OK.
             btnOK.Enabled = txtString.Text.Length > 0;
@@ -70,7 +70,7 @@ namespace DiagAndLicense
             this.txtString.Name = StringTable.GetString48();
             this.txtString.Size = new System.Drawing.Size(195, 20);
             this.txtString.TabIndex = 1;
-            this.txtString.TextChanged += new EventHandler(this.txtUserName_TextChanged);
+            this.txtString.TextChanged += new EventHandler(this.txtString_TextChanged);
             // 
             // btnCancel
             // 
@@ -91,7 +91,7 @@ namespace DiagAndLicense
             this.btnOK.TabIndex = 3;
             this.btnOK.Text = StringTable.GetString52();
             this.btnOK.UseVisualStyleBackColor = true;
-            this.btnOK.Click += new EventHandler(this.btnAccept_Click);
+            this.btnOK.Click += new EventHandler(this.btnOK_Click);
             // 
             // FormFixClock
             // 
