@@ -10,7 +10,7 @@ namespace App.Security
 	// To add or remove a member, edit your .ResX file then rerun ResGen
 	// with the /str option, or rebuild your VS project.
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0"), DebuggerNonUserCodeAttribute()]
-	internal class Resources2
+	internal class Resources
 	{
 		#region "MEMBER"
 		private static global::System.Resources.ResourceManager resourceMan = null;
@@ -18,7 +18,7 @@ namespace App.Security
 		#endregion
 
 		#region "INTERNAL"
-		internal Resources2()
+		internal Resources()
 		{
 		}
 		#endregion
@@ -35,7 +35,7 @@ namespace App.Security
 				if ((resourceMan == null)) {
 					// The name "A.D" is the base name of the embedded resources looked up in this
 					// assembly. Renaming those resources means changing this string.
-					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.D", typeof(Resources2).Assembly);
+					global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.D", typeof(Resources).Assembly);
 					resourceMan = temp;
 				}
 				return resourceMan;
