@@ -22,11 +22,7 @@ namespace App.Security {
         internal const string DaysInstalled = "DAYSINSTALLED";
         internal const string DaysInstalledBits = "DAYSINSTALLEDBITx";
         internal const string ExtraInfo = "EXTRAINFO";
-        /// <summary>
-        /// The constant name differs from its value, so callers using AppConfig ask for
-        /// EXTRAINFOBITS.
-        /// </summary>
-        internal const string AppConfig = "EXTRAINFOBITS";
+        internal const string ExtraInfoBits = "EXTRAINFOBITS";
         internal const string KeyString = "KEYSTRING";
         internal const string KeyCreated = "KEYCREATED";
         internal const string UserKey = "USERKEY";
